@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Text.Json;
+
+namespace Lorsania.Client.Services;
+
+/// <summary>
+/// Central place for the API base URL.
+/// Set ApiBaseUrl in settings.json next to the executable to override the default.
+/// </summary>
+internal static class ApiConfig {
+    private const string DefaultBaseUrl = "https://api.evidence.example";
+    private const string SettingsFileName = "settings.json";
+
+    public static string BaseUrl { get; } = Resolve();
+
+    private static string Resolve() {
+        try {
+            var path = Path.Combine(AppContext.BaseDirectory, SettingsFileName);
+            if (File.Exists(path)) {
+                using var doc = JsonDocument.Parse(File.ReadAllText(path));
+                if (doc.RootElement.TryGetProperty("ApiBaseUrl", out var value)
+                    && value.ValueKind == JsonValueKind.String
+                    && Uri.TryCreate(value.GetString(), UriKind.Absolute, out var uri)
+                    && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)) {
+                    return uri.GetLeftPart(UriPartial.Authority);
+                }
+            }
+        } catch {
+            // Fall through to the default if the settings file is malformed.
+        }
+        // Reached when the file is missing, unparsable, lacks a string ApiBaseUrl, or holds a
+        // non-http(s) or relative URL.
+        return DefaultBaseUrl;
+    }
+}

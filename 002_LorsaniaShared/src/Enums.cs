@@ -6,7 +6,7 @@ namespace Lorsania.Shared;
 /// </summary>
 public enum OrganizationPlan { None, Demo, Expert, Firm, Enterprise }
 public enum TwoFactorMethod { None, Totp, Email }
-public enum TimestampProvider { Standard, Qualified }
+public enum TimestampProvider { Standard, Qualified, Safelayer }
 public enum PartyType { Company, Individual }
 public enum RetentionMode { Worm, Compliance }
 public enum PaymentProvider { Manual, Stripe, PayPal }

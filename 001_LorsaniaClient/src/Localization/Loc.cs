@@ -5,13 +5,14 @@ using System.Text.Json;
 
 namespace Lorsania.Client.Localization;
 
+public enum LanguagePreference { Auto, Spanish, English }
+
 /// <summary>
 /// Localización propia (español / inglés) con la preferencia de idioma
 /// guardada en <c>language.json</c>.
 /// </summary>
 public sealed class Loc : INotifyPropertyChanged
 {
-    public static Loc Instance { get; } = new();
     public LanguagePreference Preference { get; private set; }
     public string Language { get; private set; } = "es";
 
@@ -22,6 +23,7 @@ public sealed class Loc : INotifyPropertyChanged
     /// yields "es".
     /// </summary>
     private static readonly string[] SpanishFamily = ["es", "ca", "gl", "eu", "an", "oc"];
+    public static Loc Instance { get; } = new();
 
     private Loc()
     {

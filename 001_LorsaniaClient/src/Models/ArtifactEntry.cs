@@ -13,4 +13,5 @@ public record ArtifactEntry(
     string PolicyId,      // TSA policy OID
     string TsaUrl,
     byte[] RawToken,      // .tsr binary for storage
-    string? UploadStatus);
+    string? UploadStatus,
+    bool IsOfflineCapture = false);

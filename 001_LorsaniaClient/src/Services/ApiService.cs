@@ -50,7 +50,7 @@ public class ApiService {
     }
 
     public async Task CreateSessionAsync(
-        Guid sessionId, Guid caseId, string examinerName, string targetMachineDescription, DateTime? createdUtc = null) {
+        Guid sessionId, Guid caseId, string examinerName, string? targetMachineDescription = null, DateTime? createdUtc = null) {
         // The caller supplies the session id, so a repeated PUT targets the same session.
         var response = await _http.PutAsJsonAsync($"/api/v1/sessions/{sessionId}", new CreateSessionRequest(
             sessionId, caseId, examinerName, targetMachineDescription, createdUtc ?? DateTime.UtcNow, null, null, null));

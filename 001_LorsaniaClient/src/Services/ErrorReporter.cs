@@ -55,7 +55,7 @@ internal static class ErrorReporter {
     }
 
     /// <summary>Attaches the active case/session to reports.</summary>
-    public static void SetContext(Guid? caseId, Guid? sessionId) {
+    public static void SetContext(Guid? caseId = null, Guid? sessionId = null) {
         lock (Gate) {
             _caseId = caseId;
             _sessionId = sessionId;

@@ -167,6 +167,153 @@ internal sealed partial class PipeWireCapture : IDisposable
         _loopThread?.Join(TimeSpan.FromSeconds(5));
     }
 
+    /// <summary>
+    /// Hilo del bucle de PipeWire: conecta el stream de captura al nodo del portal, avisa por
+    /// <paramref name="loopReady"/> y atiende el stream hasta que Dispose para el bucle.
+    /// </summary>
+    private void LoopThread(uint nodeId, TaskCompletionSource<bool> loopReady)
+    {
+        try
+        {
+            lock (InitLock)
+            {
+                // pw_init is called once for the whole process, whatever the number of recordings.
+                if (!_initialized)
+                {
+                    Native.pw_init(nint.Zero, nint.Zero);
+                    _initialized = true;
+                }
+            }
+
+            _mainLoop = Native.pw_main_loop_new(nint.Zero);
+            if (_mainLoop == nint.Zero)
+            {
+                _streamError = "pw_main_loop_new";
+                return;
+            }
+
+            _stateCallback = OnState;
+            _paramCallback = OnParam;
+            _processCallback = OnProcess;
+
+            // pw_stream_events: the version word, then eleven function pointers (destroy,
+            // state_changed, control_info, io_changed, param_changed, add_buffer, remove_buffer,
+            // process, drained, command, trigger_done). Unused entries stay null.
+            int eventsSize = 8 + 11 * nint.Size;
+            _events = Marshal.AllocHGlobal(eventsSize);
+            Marshal.Copy(new byte[eventsSize], 0, _events, eventsSize);
+            Marshal.WriteInt32(_events, 0, 2);  // PW_VERSION_STREAM_EVENTS
+            Marshal.WriteIntPtr(_events, 8 + 1 * nint.Size, Marshal.GetFunctionPointerForDelegate(_stateCallback));
+            Marshal.WriteIntPtr(_events, 8 + 4 * nint.Size, Marshal.GetFunctionPointerForDelegate(_paramCallback));
+            Marshal.WriteIntPtr(_events, 8 + 7 * nint.Size, Marshal.GetFunctionPointerForDelegate(_processCallback));
+
+            // The stream takes ownership of the properties.
+            var props = Native.pw_properties_new_string("media.type=Video media.category=Capture media.role=Screen");
+            _stream = Native.pw_stream_new_simple(Native.pw_main_loop_get_loop(_mainLoop), "lorsania-screen", props, _events, nint.Zero);
+            if (_stream == nint.Zero)
+            {
+                _streamError = "pw_stream_new_simple";
+                return;
+            }
+
+            // pw_stream_connect takes an array of POD pointers; here it holds the one EnumFormat.
+            var pod = BuildEnumFormat();
+            _podMemory = Marshal.AllocHGlobal(pod.Length);
+            Marshal.Copy(pod, 0, _podMemory, pod.Length);
+            _podArray = Marshal.AllocHGlobal(nint.Size);
+            Marshal.WriteIntPtr(_podArray, _podMemory);
+
+            // SPA_DIRECTION_INPUT (0); AUTOCONNECT (1) | MAP_BUFFERS (4), since OnProcess reads
+            // spa_data.data directly.
+            int result = Native.pw_stream_connect(_stream, 0, nodeId, 1 | 4, _podArray, 1);
+            if (result < 0)
+            {
+                _streamError = $"pw_stream_connect: {result}";
+                return;
+            }
+
+            loopReady.TrySetResult(true);
+            Native.pw_main_loop_run(_mainLoop);
+        }
+        catch (DllNotFoundException)
+        {
+            _streamError = Loc.T("Rec_PipeWireMissing");
+        }
+        catch (Exception ex)
+        {
+            _streamError = ex.Message;
+        }
+        finally
+        {
+            if (_stream != nint.Zero)
+            {
+                Native.pw_stream_disconnect(_stream);
+                Native.pw_stream_destroy(_stream);
+                _stream = nint.Zero;
+            }
+
+            if (_mainLoop != nint.Zero)
+            {
+                Native.pw_main_loop_destroy(_mainLoop);
+                _mainLoop = nint.Zero;
+            }
+
+            if (_events != nint.Zero) { Marshal.FreeHGlobal(_events); _events = nint.Zero; }
+            if (_podArray != nint.Zero) { Marshal.FreeHGlobal(_podArray); _podArray = nint.Zero; }
+            if (_podMemory != nint.Zero) { Marshal.FreeHGlobal(_podMemory); _podMemory = nint.Zero; }
+
+            // Completed only after the cleanup, so a caller that disposes on a failed start never
+            // meets a half-freed loop. After a successful connect this does nothing.
+            loopReady.TrySetResult(false);
+        }
+    }
+
+    /// <summary>
+    /// Hilo escritor: entrega a ffmpeg el último cuadro a <see cref="Fps"/> cuadros por segundo,
+    /// repitiendo el anterior cuando la pantalla no cambia.
+    /// </summary>
+    private void WriterLoop()
+    {
+        var clock = Stopwatch.StartNew();
+        long ticks = 0;
+        byte[] frame = null;
+
+        while (!_stopWriter)
+        {
+            lock (_frameLock)
+            {
+                // Copied under the lock and written outside it, so a slow pipe never holds up the
+                // PipeWire loop.
+                if (_hasFrame)
+                {
+                    frame ??= new byte[_latest.Length];
+                    Buffer.BlockCopy(_latest, 0, frame, 0, frame.Length);
+                }
+            }
+
+            if (frame != null)
+            {
+                try
+                {
+                    _ffmpegInput.Write(frame, 0, frame.Length);
+                }
+                catch (Exception ex)
+                {
+                    Fail(Loc.T("Rec_PipeWireWrite", ex.Message));
+                    return;
+                }
+            }
+
+            // Paced against the clock, so a late write is caught up and the video keeps real time.
+            ticks++;
+            var wait = TimeSpan.FromSeconds((double)ticks / Fps) - clock.Elapsed;
+            if (wait > TimeSpan.Zero)
+            {
+                Thread.Sleep(wait);
+            }
+        }
+    }
+
     private void OnState(nint data, int oldState, int state, nint error)
     {
         // The state codes are PipeWire stream states: -1 is error and 0 is unconnected.

@@ -6,6 +6,8 @@ using System.Diagnostics;
 
 namespace Lorsania.Client.Services;
 
+public enum ThemePreference { Auto, Light, Dark }
+
 /// <summary>
 /// Persists and applies the light/dark/auto theme choice.
 /// </summary>

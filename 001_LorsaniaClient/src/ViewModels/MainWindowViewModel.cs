@@ -490,7 +490,7 @@ public partial class MainWindowViewModel : ObservableObject
 
 			var status = IsOfflineSession ? Loc.T("Art_SavedLocally") : Loc.T("Art_Uploaded");
 			Artifacts.Insert(0, new ArtifactEntry(index, fileName, artifactPath, hash, ts.TimestampUtc,
-				ts.TokenFingerprint, ts.PolicyId, ts.TsaUrl, ts.RawToken, status));
+				ts.TokenFingerprint, ts.PolicyId, ts.TsaUrl, ts.RawToken, status, IsOfflineSession));
 			OnPropertyChanged(nameof(HasArtifacts));
 			SetStatusT("St_ArtifactRegistered", IsOfflineSession ? "#0C4089" : "#1B4332", index);
 		}
@@ -639,7 +639,7 @@ public partial class MainWindowViewModel : ObservableObject
 
 		var videoStatus = IsOfflineSession ? Loc.T("Art_SavedLocallyVideo") : Loc.T("Art_UploadedVideo");
 		Artifacts.Insert(0, new ArtifactEntry(videoIndex, videoFileName, _videoPath!,
-			videoHash, ts.TimestampUtc, ts.TokenFingerprint, ts.PolicyId, ts.TsaUrl, ts.RawToken, videoStatus));
+			videoHash, ts.TimestampUtc, ts.TokenFingerprint, ts.PolicyId, ts.TsaUrl, ts.RawToken, videoStatus, IsOfflineSession));
 		OnPropertyChanged(nameof(HasArtifacts));
 	}
 

@@ -524,7 +524,7 @@ namespace Lorsania.Client.Views {
                     FontSize = 12,
                     Foreground = new ImmutableSolidColorBrush(4279062182)
                 };
-                caseId.Bind(Run.TextProperty, new Binding("CaseId"));
+                caseId.Bind(Run.TextProperty, new Binding("Name"));
 
                 var separator = new Run {
                     Text = " - ",
@@ -547,17 +547,17 @@ namespace Lorsania.Client.Views {
         private static IDataTemplate ArtifactTemplate(IServiceProvider provider) {
             return new FuncDataTemplate<ArtifactEntry>((_, _) => {
                 var category = new TextBlock { FontSize = 12, FontWeight = FontWeight.SemiBold };
-                category.Bind(TextBlock.TextProperty, new Binding("Category"));
+                category.Bind(TextBlock.TextProperty, new Binding("FileName"));
                 BindResource(category, TextBlock.ForegroundProperty, "DarkBlue");
 
                 var kind = new TextBlock {
                     Foreground = new ImmutableSolidColorBrush(4280555112),
                     FontSize = 12
                 };
-                kind.Bind(TextBlock.TextProperty, new Binding("Tipo"));
+                kind.Bind(TextBlock.TextProperty, new Binding("UploadStatus"));
 
                 var description = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11 };
-                description.Bind(TextBlock.TextProperty, new Binding("Description"));
+                description.Bind(TextBlock.TextProperty, new Binding("Hash"));
                 BindResource(description, TextBlock.ForegroundProperty, "TextSecondary");
 
                 var details = new StackPanel {
@@ -609,7 +609,7 @@ namespace Lorsania.Client.Views {
                     }
                 };
                 BindResource(recordingBadge, Border.BackgroundProperty, "RecordBadgeBg");
-                recordingBadge.Bind(Visual.IsVisibleProperty, new Binding("IsRecording"));
+                recordingBadge.IsVisible = false;
 
                 var badges = new StackPanel {
                     HorizontalAlignment = HorizontalAlignment.Right,

@@ -33,7 +33,7 @@ public partial class MainWindowViewModel : ObservableObject
 
 	private readonly ScreenRecorderService _recorder = new ScreenRecorderService();
 	private readonly HashService _hasher = new();
-	private readonly TimestampService _timestamper = new(null);
+	private readonly TimestampService _timestamper = new(ApiConfig.TsaUrl);
 	private readonly ApiService _api = new();
 	private readonly SessionStore _sessionStore = new();
 	private readonly CaseCacheStore _caseCache = new();

@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Starts the stand-ins of stubs/ (evidence API and RFC 3161 TSA, not the real servers) and the
+# client against them: settings.json next to the client points at the stand-in on 127.0.0.1,
+# Debian's ffmpeg is linked where the client looks for its bundled one, and Xvfb gives a display
+# where there is none.  Usage: stubs/run.sh [data folder of the stand-in]
+set -euo pipefail
+root="$(cd "$(dirname "$0")/.." && pwd)"
+port="${LORSANIA_STANDIN_PORT:-5080}"
+data="${1:-$root/stand-in-data}"
+
+dotnet build "$root/Lorsania.slnx" -nologo -v q
+client="$root/001_LorsaniaClient/src/bin/Debug/net10.0"
+mkdir -p "$client/bin"
+ln -sf "$(command -v ffmpeg)" "$client/bin/ffmpeg-linux"
+printf '{ "ApiBaseUrl": "http://127.0.0.1:%s", "TsaUrl": "http://127.0.0.1:%s/tsr" }\n' "$port" "$port" > "$client/settings.json"
+
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+if [ "${LORSANIA_STANDIN:-1}" = 1 ]; then
+  dotnet "$root/stubs/Lorsania.StandIns/bin/Debug/net10.0/Lorsania.StandIns.dll" --urls "http://127.0.0.1:$port" --data "$data" &
+  pids+=($!)
+fi
+if [ -z "${DISPLAY:-}" ]; then
+  Xvfb :77 -screen 0 1280x800x24 -nolisten tcp & pids+=($!)
+  export DISPLAY=:77
+  sleep 1
+fi
+dotnet "$client/Lorsania.Client.dll"

@@ -26,6 +26,14 @@ trap cleanup EXIT
 if [ "${LORSANIA_STANDIN:-1}" = 1 ]; then
   dotnet "$root/stubs/Lorsania.StandIns/bin/Debug/net10.0/Lorsania.StandIns.dll" --urls "http://127.0.0.1:$port" --data "$data" &
   pids+=($!)
+  # The client loads its cases and syncs once, at start: it starts when the stand-in answers,
+  # or the script ends when the stand-in has exited or is still silent after 30 s.
+  tries=0
+  until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do
+    kill -0 "${pids[-1]}" 2>/dev/null && [ $((tries += 1)) -le 150 ] \
+      || { echo "stubs/run.sh: the stand-in does not answer on 127.0.0.1:$port" >&2; exit 1; }
+    sleep 0.2
+  done
 fi
 if [ "${LORSANIA_DESKTOP:-}" = wayland ]; then
   "$root/stubs/wayland/start.sh"

@@ -64,15 +64,18 @@ public class AppTests
     }
 
     [AvaloniaFact]
-    public void Language_switch_re_renders_texts_and_is_kept_in_language_json()
+    public async Task Language_switch_re_renders_texts_and_is_kept_in_language_json()
     {
         var window = new LoginWindow { DataContext = new LoginViewModel() };
         LanguageSwitcherViewModel.Instance.SetSpanishCommand.Execute(null);
+        var main = await SessionTests.SignedInAsync();
         Assert.Equal(Strings.Es["Login_Title"], window.Title);
+        Assert.Equal(Strings.Es["St_Idle"], main.StatusText);
 
         LanguageSwitcherViewModel.Instance.SetEnglishCommand.Execute(null);
 
         Assert.Equal(Strings.En["Login_Title"], window.Title);
+        await Ui.WaitUntil(() => main.StatusText == Strings.En["St_Idle"]);
         Assert.Equal("EN", LanguageSwitcherViewModel.Instance.Code);
         Assert.StartsWith("✓", LanguageSwitcherViewModel.Instance.EnglishLabel);
         var saved = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "language.json")));

@@ -71,7 +71,7 @@ public class SessionTests
         var vm = await SignedInAsync();
         vm.ToggleNewCaseFormCommand.Execute(null);
         await vm.CreateCaseCommand.ExecuteAsync(null);
-        Assert.NotNull(vm.NewCaseError);
+        Assert.Equal(Strings.En["Main_CaseNameRequired"], vm.NewCaseError);
 
         vm.NewCaseName = "Fotos del almacén";
         await vm.CreateCaseCommand.ExecuteAsync(null);

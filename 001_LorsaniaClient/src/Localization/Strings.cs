@@ -47,6 +47,7 @@ internal static class Strings
         ["Main_CaseDescHint"] = "Descripción (opcional)",
         ["Main_CreateCase"] = "Crear caso",
         ["Main_Cancel"] = "Cancelar",
+        ["Main_CaseNameRequired"] = "El nombre del caso es obligatorio.",
 
         // ---- Panel de sesión: encabezado y placas ------------------------------
         ["Main_Session"] = "Sesión:",
@@ -97,6 +98,8 @@ internal static class Strings
         ["Rec_PipeWireLost"] = "Se perdió la conexión con la pantalla compartida. {0}",
         ["Rec_PipeWireFormatChanged"] = "La resolución de la pantalla cambió durante la grabación ({0} → {1}).",
         ["Rec_PipeWireWrite"] = "No se pudo enviar el vídeo a FFmpeg: {0}",
+        ["Rec_PortalCancelled"] = "El usuario canceló el selector de pantalla compartida ({0}).",
+        ["Rec_PortalRefused"] = "El portal de escritorio rechazó la solicitud de captura ({0}, código {1}).",
 
         // ---- Cierre de sesión: grabación y vídeo -------------------------------
         ["St_RecordingLost"] = "⚠ {0} Esta sesión NO tendrá vídeo completo. Ya no se pueden añadir artefactos: pulsa «Finalizar Sesión» para cerrarla SIN vídeo (constará en el informe).",
@@ -203,6 +206,7 @@ internal static class Strings
         ["Main_CaseDescHint"] = "Description (optional)",
         ["Main_CreateCase"] = "Create case",
         ["Main_Cancel"] = "Cancel",
+        ["Main_CaseNameRequired"] = "The case name is required.",
 
         ["Main_Session"] = "Session:",
         ["Main_VideoHash"] = "Video SHA-256:",
@@ -248,6 +252,8 @@ internal static class Strings
         ["Rec_PipeWireLost"] = "The connection to the shared screen was lost. {0}",
         ["Rec_PipeWireFormatChanged"] = "The screen resolution changed during the recording ({0} → {1}).",
         ["Rec_PipeWireWrite"] = "Could not send the video to FFmpeg: {0}",
+        ["Rec_PortalCancelled"] = "The user cancelled the screen-sharing chooser ({0}).",
+        ["Rec_PortalRefused"] = "The desktop portal refused the capture request ({0}, code {1}).",
 
         ["St_RecordingLost"] = "⚠ {0} This session will NOT have a complete video. Artifacts can no longer be added: press “Finish Session” to close it WITHOUT video (it will be noted in the report).",
         ["St_ClosedNoVideo"] = "Session closed WITHOUT VIDEO ({0} artifact(s)): the screen recording was not available. This is noted in the report.",

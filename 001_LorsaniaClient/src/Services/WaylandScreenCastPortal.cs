@@ -1,3 +1,4 @@
+using Lorsania.Client.Localization;
 using Tmds.DBus.Protocol;
 
 namespace Lorsania.Client.Services;
@@ -251,7 +252,7 @@ public class WaylandScreenCastPortal
     private static void ThrowIfNotSuccess(uint responseCode, string step) => _ = responseCode switch
     {
         0 => 0,
-        1 => throw new InvalidOperationException($"El usuario canceló el selector de pantalla compartida ({step})."),
-        _ => throw new InvalidOperationException($"El portal de escritorio rechazó la solicitud de captura ({step}, código {responseCode}).")
+        1 => throw new InvalidOperationException(Loc.T("Rec_PortalCancelled", step)),
+        _ => throw new InvalidOperationException(Loc.T("Rec_PortalRefused", step, responseCode))
     };
 }

@@ -122,7 +122,7 @@ public partial class MainWindowViewModel : ObservableObject
 
 	private bool _videoLost;
 	private Task<RecorderToolInfo>? _recorderInfoTask;
-	private string? _statusKey;
+	private string? _statusKey = "St_Idle";
 	private object[] _statusArgs = Array.Empty<object>();
 
 	public MainWindowViewModel(LoginResponse session)
@@ -213,7 +213,7 @@ public partial class MainWindowViewModel : ObservableObject
 	{
 		if (string.IsNullOrWhiteSpace(NewCaseName))
 		{
-			NewCaseError = "El nombre del caso es obligatorio.";
+			NewCaseError = Loc.T("Main_CaseNameRequired");
 			return;
 		}
 

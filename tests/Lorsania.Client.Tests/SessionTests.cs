@@ -184,6 +184,28 @@ public class SessionTests
     }
 
     [AvaloniaFact]
+    public async Task Finish_pressed_again_after_a_failed_close_registers_the_video_once()
+    {
+        var vm = await RecordingAsync();
+        await Task.Delay(1500);
+        // The API goes down after the video upload, just as the session is being closed.
+        var down = false;
+        vm.PropertyChanged += (_, e) =>
+        {
+            if (!down && e.PropertyName == nameof(vm.StatusText) && vm.StatusText == Loc.T("St_Closing")) { down = true; StandIn.Stop(); }
+        };
+        await vm.CloseSessionCommand.ExecuteAsync(null);
+        Assert.False(vm.SessionClosed);
+
+        await StandIn.StartAsync();
+        await vm.CloseSessionCommand.ExecuteAsync(null);
+
+        Assert.True(vm.SessionClosed, vm.StatusText);
+        Assert.Equal(vm.VideoHashDisplay, StoredArtifact(vm.SessionIdDisplay, video: true).GetProperty("Sha256").GetString());
+        Assert.Single(vm.Artifacts);
+    }
+
+    [AvaloniaFact]
     public async Task A_lost_recording_finishes_without_video_and_the_report_warns()
     {
         var vm = await RecordingAsync();

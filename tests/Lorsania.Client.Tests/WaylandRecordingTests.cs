@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Lorsania.Client.Services;
 using Xunit;
@@ -37,6 +38,13 @@ public class WaylandRecordingTests
                 }
             });
             await Task.Delay(3000);
+            // The stream's format offer holds each of its choices: the frame rate defaults to 30/1.
+            using var pwDump = Process.Start(new ProcessStartInfo("pw-dump") { RedirectStandardOutput = true })!;
+            var stream = JsonDocument.Parse(await pwDump.StandardOutput.ReadToEndAsync()).RootElement.EnumerateArray()
+                .Single(o => o.GetProperty("type").GetString() == "PipeWire:Interface:Node"
+                    && o.GetProperty("info").GetProperty("props").TryGetProperty("media.name", out var name) && name.GetString() == "lorsania-screen");
+            var offer = stream.GetProperty("info").GetProperty("params").GetProperty("EnumFormat")[0];
+            Assert.Equal(30, offer.GetProperty("framerate").GetProperty("default").GetProperty("num").GetInt32());
             changing.Cancel();
             await workspaces;
             await recorder.StopAsync();

@@ -127,8 +127,8 @@ internal static class ErrorReporter {
     public static async Task FlushPendingAsync(string? token = null) {
         try {
             List<ClientErrorReport> pending;
-            // Reading and rewriting are locked separately, so reports queued while the flush is
-            // posting can be overwritten by the Save below.
+            // Reading and rewriting are locked separately, so reports may be queued while the flush
+            // is posting; the Save below rereads the queue and keeps them.
             lock (Gate) { pending = Load(); }
             if (pending.Count == 0) return;
 
@@ -138,8 +138,9 @@ internal static class ErrorReporter {
             foreach (var report in pending) {
                 if (!await PostAsync(report, token)) failed.Add(report);
             }
-            // Only reports that failed again are kept; an empty list deletes the file.
-            lock (Gate) { Save(failed); }
+            // Of the reports read, only those that failed again are kept; an empty list deletes the
+            // file.
+            lock (Gate) { Save(Load().Where(r => !pending.Contains(r) || failed.Contains(r)).ToList()); }
         } catch {
             // Never propagate.
         }

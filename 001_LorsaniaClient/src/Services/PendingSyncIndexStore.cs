@@ -31,7 +31,9 @@ public class PendingSyncIndexStore
         catch (JsonException)
         {
             // Treat a malformed index file as "no pending sessions" so callers keep
-            // working — the underlying offline workspaces on disk are untouched.
+            // working — the underlying offline workspaces on disk are untouched. The file is
+            // moved aside first, so the next save does not overwrite what it recorded.
+            File.Move(FilePath, FilePath + ".corrupt", overwrite: true);
             return new List<PendingSyncEntry>();
         }
     }

@@ -445,10 +445,11 @@ internal sealed partial class PipeWireCapture : IDisposable
                 }
 
                 int rowBytes = _width * 4;
-                for (int y = 0; y < _height; y++)
+                for (int y = 0; y < _height && y * stride + rowBytes <= size; y++)
                 {
                     // Copies row by row because the stride may be larger than width×4 because of
-                    // row padding.
+                    // row padding. Only rows inside the chunk are copied; the rest keep the
+                    // previous frame.
                     Marshal.Copy(ptr + offset + y * stride, _latest, y * rowBytes, rowBytes);
                 }
 
@@ -529,8 +530,9 @@ internal sealed partial class PipeWireCapture : IDisposable
     private static void PropChoice(BinaryWriter w, uint key, uint choiceType, uint childSize, uint childType, uint[] values)
     {
         // The choice body (type, flags, child size, child type) takes 16 bytes, followed by the
-        // values. The first value is the default.
-        int valSize = 16 + values.Length * (int)childSize;
+        // values, 4 bytes each: a rectangle or fraction child takes two of them. The first child
+        // is the default.
+        int valSize = 16 + values.Length * sizeof(uint);
         w.Write(key); w.Write(0u);
         w.Write((uint)valSize); w.Write(19u);
         w.Write(choiceType); w.Write(0u); w.Write(childSize); w.Write(childType);

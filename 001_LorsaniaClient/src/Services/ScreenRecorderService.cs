@@ -292,10 +292,19 @@ public class ScreenRecorderService
         // (org.freedesktop.portal.ScreenCast) and hand over its node id.
         if (Environment.GetEnvironmentVariable("XDG_SESSION_TYPE") == "wayland")
         {
-            // Stored on the instance so the session can be closed on stop or on a failed start.
+            // Stored on the instance so the session can be closed on stop or on a failed start,
+            // including a failed or declined negotiation.
             _waylandPortal = new WaylandScreenCastPortal();
-            var node = await _waylandPortal.NegotiateAsync(ct);
-            return ("pipewire", node.ToString());
+            try
+            {
+                var node = await _waylandPortal.NegotiateAsync(ct);
+                return ("pipewire", node.ToString());
+            }
+            catch
+            {
+                await ClosePortalQuietlyAsync();
+                throw;
+            }
         }
 
         // Falls back to the first screen of the local display when DISPLAY is unset.

@@ -25,6 +25,9 @@ public class WaylandScreenCastPortal
     /// </summary>
     public async Task<uint> NegotiateAsync(CancellationToken ct)
     {
+        // A session negotiated before on this instance is closed first, so its connection is not
+        // left behind.
+        await CloseAsync();
         _connection = new Connection(Address.Session);
         await _connection.ConnectAsync();
 
@@ -45,10 +48,12 @@ public class WaylandScreenCastPortal
     /// </summary>
     public async Task CloseAsync()
     {
-        // Nothing to close if negotiation never produced a session; the connection is still held
-        // in that case until NegotiateAsync runs again.
+        // Nothing to close if negotiation never produced a session; the connection is still
+        // released.
         if (_connection is null || _sessionHandle is not { } handle)
         {
+            _connection?.Dispose();
+            _connection = null;
             return;
         }
         try

@@ -26,6 +26,8 @@ public partial class MainWindowViewModel : ObservableObject
 		_sessionStore.Clear();
 		ErrorReporter.SetToken(null);
 		ErrorReporter.SetContext();
+		// This view model is dropped at logout, so the app-wide language event lets go of it.
+		Loc.Instance.LanguageChanged -= _onLanguageChanged;
 		LoggedOut?.Invoke();
 	}
 
@@ -121,9 +123,11 @@ public partial class MainWindowViewModel : ObservableObject
 	private string? _reportPath;
 
 	private bool _videoLost;
+	private bool _videoRegistered;
 	private Task<RecorderToolInfo>? _recorderInfoTask;
 	private string? _statusKey = "St_Idle";
 	private object[] _statusArgs = Array.Empty<object>();
+	private readonly System.Action _onLanguageChanged;
 
 	public MainWindowViewModel(LoginResponse session)
 	{
@@ -148,13 +152,14 @@ public partial class MainWindowViewModel : ObservableObject
 
 		// On a language change the status is re-rendered from the stored key and arguments. Text
 		// set through SetStatus has no key and stays as it is.
-		Loc.Instance.LanguageChanged += () =>
+		_onLanguageChanged = () =>
 			Dispatcher.UIThread.Post(() =>
 			{
 				if (_statusKey != null)
 					StatusText = Loc.T(_statusKey, _statusArgs);
 				OnPropertyChanged(nameof(PendingSyncText));
 			});
+		Loc.Instance.LanguageChanged += _onLanguageChanged;
 
 		// Both start-up loads run without being awaited; their status messages may arrive in
 		// either order.
@@ -524,15 +529,16 @@ public partial class MainWindowViewModel : ObservableObject
 			IsRecording = false;
 
 			// The video is registered only if recording was never lost and the file exists with at
-			// least one byte.
+			// least one byte, and only once: a close retried after a failure keeps the first one.
 			var hasVideo = !_videoLost
 				&& _videoPath is not null
 				&& File.Exists(_videoPath)
 				&& new FileInfo(_videoPath).Length > 0;
 
-			if (hasVideo)
+			if (hasVideo && !_videoRegistered)
 			{
 				await RegisterSessionVideoAsync();
+				_videoRegistered = true;
 			}
 
 			if (IsOfflineSession)

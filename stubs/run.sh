@@ -12,7 +12,7 @@ port="${LORSANIA_STANDIN_PORT:-5080}"
 data="${1:-$root/stand-in-data}"
 
 dotnet build "$root/Lorsania.slnx" -nologo -v q
-client="$root/001_LorsaniaClient/src/bin/Debug/net10.0"
+client="$root/Lorsania.Client/bin/Debug/net10.0"
 mkdir -p "$client/bin"
 ln -sf "$(command -v ffmpeg)" "$client/bin/ffmpeg-linux"
 printf '{ "ApiBaseUrl": "http://127.0.0.1:%s", "TsaUrl": "http://127.0.0.1:%s/tsr" }\n' "$port" "$port" > "$client/settings.json"

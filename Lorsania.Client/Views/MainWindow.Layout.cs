@@ -20,14 +20,15 @@ namespace Lorsania.Client.Views {
 
 
     /// <summary>
-    /// MainWindow
+    /// The main window's controls, built in code: header, status bar, action bar and the case,
+    /// session and artifact cards.
     /// </summary>
-    public partial class MainWindow : Avalonia.Controls.Window {
+    public partial class MainWindow : Window {
         private static readonly FontFamily MonoFont = new FontFamily("Cascadia Mono,Consolas,monospace");
-        private static readonly IBrush TransparentBrush = new ImmutableSolidColorBrush(16777215);
-        private static readonly IBrush WhiteBrush = new ImmutableSolidColorBrush(4294967295);
+        private static readonly IBrush TransparentBrush = new ImmutableSolidColorBrush(Colors.Transparent);
+        private static readonly IBrush WhiteBrush = new ImmutableSolidColorBrush(Colors.White);
 
-        private static void Build(System.IServiceProvider provider, Lorsania.Client.Views.MainWindow target) {
+        private static void Build(IServiceProvider provider, MainWindow target) {
             Localize(target, TitleProperty, "Main_Title", provider);
             target.Icon = new WindowIcon(AssetLoader.Open(new Uri("avares://Lorsania.Client/Assets/icon.ico")));
             target.Width = 760;
@@ -36,7 +37,7 @@ namespace Lorsania.Client.Views {
             target.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             BindResource(target, TemplatedControl.BackgroundProperty, "AppBg");
 
-            var rootPanel = new DockPanel { Margin = new Thickness(24D, 24D, 24D, 24D) };
+            var rootPanel = new DockPanel { Margin = new Thickness(24, 24, 24, 24) };
             target.Content = new Grid { Children = { rootPanel } };
 
             rootPanel.Children.Add(BuildHeader(provider));
@@ -47,7 +48,7 @@ namespace Lorsania.Client.Views {
 
         private static Control BuildHeader(IServiceProvider provider) {
             var header = new Grid {
-                Margin = new Thickness(0D, 0D, 0D, 14D),
+                Margin = new Thickness(0, 0, 0, 14),
                 ColumnDefinitions = new ColumnDefinitions("*,Auto")
             };
             DockPanel.SetDock(header, Dock.Top);
@@ -56,11 +57,11 @@ namespace Lorsania.Client.Views {
                 Height = 44,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Stretch = Stretch.Uniform,
-                Margin = new Thickness(0D, 0D, 0D, 10D)
+                Margin = new Thickness(0, 0, 0, 10)
             };
             BindResource(logo, Image.SourceProperty, "LogoImage");
 
-            var subtitle = new TextBlock { FontSize = 12, Margin = new Thickness(0D, 2D, 0D, 0D) };
+            var subtitle = new TextBlock { FontSize = 12, Margin = new Thickness(0, 2, 0, 0) };
             Localize(subtitle, TextBlock.TextProperty, "Main_Subtitle", provider);
             BindResource(subtitle, TextBlock.ForegroundProperty, "TextMuted");
 
@@ -98,13 +99,13 @@ namespace Lorsania.Client.Views {
 
             languageButton.Content = new StackPanel {
                 Orientation = Orientation.Horizontal,
-                Spacing = 5D,
+                Spacing = 5,
                 Children = { globe, languageCode }
             };
 
             var toolbar = new StackPanel {
                 Orientation = Orientation.Horizontal,
-                Spacing = 10D,
+                Spacing = 10,
                 HorizontalAlignment = HorizontalAlignment.Right,
                 Children = {
                     languageButton,
@@ -131,7 +132,7 @@ namespace Lorsania.Client.Views {
             var account = new StackPanel {
                 VerticalAlignment = VerticalAlignment.Center,
                 HorizontalAlignment = HorizontalAlignment.Right,
-                Spacing = 4D,
+                Spacing = 4,
                 Children = { toolbar, user, syncButton, signOutButton }
             };
             Grid.SetColumn(account, 1);
@@ -149,9 +150,9 @@ namespace Lorsania.Client.Views {
             statusText.Bind(TextBlock.TextProperty, new Binding("StatusText"));
 
             var status = new Border {
-                CornerRadius = new CornerRadius(6D),
-                Padding = new Thickness(14D, 9D, 14D, 9D),
-                Margin = new Thickness(0D, 0D, 0D, 16D),
+                CornerRadius = new CornerRadius(6),
+                Padding = new Thickness(14, 9, 14, 9),
+                Margin = new Thickness(0, 0, 0, 16),
                 Child = statusText
             };
             DockPanel.SetDock(status, Dock.Top);
@@ -161,12 +162,12 @@ namespace Lorsania.Client.Views {
 
         private static Control BuildActionBar(IServiceProvider provider) {
             var startButton = new Button {
-                Background = new ImmutableSolidColorBrush(4279657780),
+                Background = new ImmutableSolidColorBrush(0xFF166534),
                 Foreground = WhiteBrush,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 HorizontalContentAlignment = HorizontalAlignment.Center,
-                Padding = new Thickness(0D, 10D, 0D, 10D),
-                CornerRadius = new CornerRadius(6D)
+                Padding = new Thickness(0, 10, 0, 10),
+                CornerRadius = new CornerRadius(6)
             };
             Grid.SetColumn(startButton, 0);
             Localize(startButton, ContentControl.ContentProperty, "Main_StartSession", provider);
@@ -175,8 +176,8 @@ namespace Lorsania.Client.Views {
             var addButton = new Button {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 HorizontalContentAlignment = HorizontalAlignment.Center,
-                Padding = new Thickness(0D, 10D, 0D, 10D),
-                CornerRadius = new CornerRadius(6D)
+                Padding = new Thickness(0, 10, 0, 10),
+                CornerRadius = new CornerRadius(6)
             };
             Grid.SetColumn(addButton, 2);
             Localize(addButton, ContentControl.ContentProperty, "Main_AddArtifact", provider);
@@ -185,7 +186,7 @@ namespace Lorsania.Client.Views {
 
             var actions = Card();
             DockPanel.SetDock(actions, Dock.Bottom);
-            actions.Margin = new Thickness(0D, 12D, 0D, 0D);
+            actions.Margin = new Thickness(0, 12, 0, 0);
             actions.Child = new Grid {
                 ColumnDefinitions = new ColumnDefinitions("*,12,*"),
                 Children = { startButton, addButton }
@@ -216,14 +217,14 @@ namespace Lorsania.Client.Views {
             caseSelector.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedCase"));
             Localize(caseSelector, ComboBox.PlaceholderTextProperty, "Main_SelectCase", provider);
 
-            var caseColumn = new StackPanel { Spacing = 4D, Children = { caseLabel, caseSelector } };
+            var caseColumn = new StackPanel { Spacing = 4, Children = { caseLabel, caseSelector } };
             Grid.SetColumn(caseColumn, 0);
 
             var newCaseButton = new Button {
                 VerticalAlignment = VerticalAlignment.Bottom,
                 Background = TransparentBrush,
-                BorderThickness = new Thickness(0D),
-                Margin = new Thickness(12D, 0D, 0D, 0D),
+                BorderThickness = new Thickness(0),
+                Margin = new Thickness(12, 0, 0, 0),
                 Cursor = new Cursor(StandardCursorType.Hand)
             };
             Grid.SetColumn(newCaseButton, 1);
@@ -252,8 +253,8 @@ namespace Lorsania.Client.Views {
             });
 
             var createButton = new Button {
-                Padding = new Thickness(12D, 6D, 12D, 6D),
-                CornerRadius = new CornerRadius(6D),
+                Padding = new Thickness(12, 6, 12, 6),
+                CornerRadius = new CornerRadius(6),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             Localize(createButton, ContentControl.ContentProperty, "Main_CreateCase", provider);
@@ -262,9 +263,9 @@ namespace Lorsania.Client.Views {
 
             var cancelButton = new Button {
                 Background = TransparentBrush,
-                BorderThickness = new Thickness(1D),
-                Padding = new Thickness(12D, 6D, 12D, 6D),
-                CornerRadius = new CornerRadius(6D),
+                BorderThickness = new Thickness(1),
+                Padding = new Thickness(12, 6, 12, 6),
+                CornerRadius = new CornerRadius(6),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             Localize(cancelButton, ContentControl.ContentProperty, "Main_Cancel", provider);
@@ -273,14 +274,14 @@ namespace Lorsania.Client.Views {
             BindResource(cancelButton, TemplatedControl.BorderBrushProperty, "BorderBrushSoft");
 
             var form = new StackPanel {
-                Spacing = 8D,
+                Spacing = 8,
                 Children = {
                     nameBox,
                     descriptionBox,
                     errorText,
                     new StackPanel {
                         Orientation = Orientation.Horizontal,
-                        Spacing = 8D,
+                        Spacing = 8,
                         Children = { createButton, cancelButton }
                     }
                 }
@@ -290,7 +291,7 @@ namespace Lorsania.Client.Views {
             var caseCard = Card();
             Grid.SetRow(caseCard, 0);
             caseCard.Bind(InputElement.IsEnabledProperty, new Binding("!SessionActive"));
-            caseCard.Child = new StackPanel { Spacing = 10D, Children = { casePicker, form } };
+            caseCard.Child = new StackPanel { Spacing = 10, Children = { casePicker, form } };
             return caseCard;
         }
 
@@ -311,14 +312,14 @@ namespace Lorsania.Client.Views {
                 FontFamily = MonoFont,
                 FontSize = 11,
                 TextTrimming = TextTrimming.CharacterEllipsis,
-                MaxWidth = 420D
+                MaxWidth = 420
             };
             hashValue.Bind(TextBlock.TextProperty, new Binding("VideoHashDisplay"));
             BindResource(hashValue, TextBlock.ForegroundProperty, "HighlightText");
 
             var hashRow = new StackPanel {
                 Orientation = Orientation.Horizontal,
-                Spacing = 8D,
+                Spacing = 8,
                 Children = { hashLabel, hashValue }
             };
             hashRow.Bind(Visual.IsVisibleProperty, new Binding("VideoHashDisplay") {
@@ -326,11 +327,11 @@ namespace Lorsania.Client.Views {
             });
 
             var sessionInfo = new StackPanel {
-                Spacing = 4D,
+                Spacing = 4,
                 Children = {
                     new StackPanel {
                         Orientation = Orientation.Horizontal,
-                        Spacing = 8D,
+                        Spacing = 8,
                         Children = { sessionLabel, sessionId }
                     },
                     hashRow
@@ -342,14 +343,14 @@ namespace Lorsania.Client.Views {
                 FontSize = 9,
                 FontWeight = FontWeight.Bold,
                 HorizontalAlignment = HorizontalAlignment.Center,
-                LetterSpacing = 1D
+                LetterSpacing = 1
             };
             Localize(offlineText, TextBlock.TextProperty, "Main_OfflineBadge", provider);
             BindResource(offlineText, TextBlock.ForegroundProperty, "InfoBadgeText");
 
             var offlineBadge = new Border {
-                CornerRadius = new CornerRadius(4D),
-                Padding = new Thickness(8D, 4D, 8D, 4D),
+                CornerRadius = new CornerRadius(4),
+                Padding = new Thickness(8, 4, 8, 4),
                 Child = offlineText
             };
             BindResource(offlineBadge, Border.BackgroundProperty, "InfoBadgeBg");
@@ -367,11 +368,11 @@ namespace Lorsania.Client.Views {
             BindResource(recordingTime, TextBlock.ForegroundProperty, "RecordText");
 
             var timerBadge = new Border {
-                CornerRadius = new CornerRadius(4D),
-                Padding = new Thickness(8D, 4D, 8D, 4D),
+                CornerRadius = new CornerRadius(4),
+                Padding = new Thickness(8, 4, 8, 4),
                 Child = new StackPanel {
                     Orientation = Orientation.Horizontal,
-                    Spacing = 6D,
+                    Spacing = 6,
                     Children = { recordingDot, recordingTime }
                 }
             };
@@ -381,25 +382,25 @@ namespace Lorsania.Client.Views {
                 FontSize = 9,
                 FontWeight = FontWeight.Bold,
                 HorizontalAlignment = HorizontalAlignment.Center,
-                LetterSpacing = 2D
+                LetterSpacing = 2
             };
             Localize(recordingText, TextBlock.TextProperty, "Main_RecordingBadge", provider);
             BindResource(recordingText, TextBlock.ForegroundProperty, "RecordText");
 
-            var recordingPanel = new StackPanel { Spacing = 2D, Children = { timerBadge, recordingText } };
+            var recordingPanel = new StackPanel { Spacing = 2, Children = { timerBadge, recordingText } };
             recordingPanel.Bind(Visual.IsVisibleProperty, new Binding("IsRecording"));
 
             var closedText = new TextBlock {
                 FontSize = 11,
                 FontWeight = FontWeight.Bold,
-                LetterSpacing = 1D
+                LetterSpacing = 1
             };
             Localize(closedText, TextBlock.TextProperty, "Main_ClosedBadge", provider);
             BindResource(closedText, TextBlock.ForegroundProperty, "ClosedBadgeText");
 
             var closedBadge = new Border {
-                CornerRadius = new CornerRadius(4D),
-                Padding = new Thickness(10D, 5D, 10D, 5D),
+                CornerRadius = new CornerRadius(4),
+                Padding = new Thickness(10, 5, 10, 5),
                 Child = closedText
             };
             BindResource(closedBadge, Border.BackgroundProperty, "ClosedBadgeBg");
@@ -415,7 +416,7 @@ namespace Lorsania.Client.Views {
             var statePanel = new StackPanel {
                 HorizontalAlignment = HorizontalAlignment.Right,
                 VerticalAlignment = VerticalAlignment.Center,
-                Spacing = 6D,
+                Spacing = 6,
                 Children = { offlineBadge, recordingPanel, closedBadge, reportButton }
             };
             Grid.SetColumn(statePanel, 1);
@@ -442,17 +443,17 @@ namespace Lorsania.Client.Views {
             count.Bind(TextBlock.TextProperty, new Binding("Artifacts.Count"));
 
             var countBadge = new Border {
-                Background = new ImmutableSolidColorBrush(4279062182),
-                CornerRadius = new CornerRadius(10D),
-                Padding = new Thickness(7D, 2D, 7D, 2D),
+                Background = new ImmutableSolidColorBrush(0xFF0D4EA6),
+                CornerRadius = new CornerRadius(10),
+                Padding = new Thickness(7, 2, 7, 2),
                 Child = count
             };
             countBadge.Bind(Visual.IsVisibleProperty, new Binding("HasArtifacts"));
 
             var titleRow = new StackPanel {
                 Orientation = Orientation.Horizontal,
-                Spacing = 8D,
-                Margin = new Thickness(0D, 0D, 0D, 10D),
+                Spacing = 8,
+                Margin = new Thickness(0, 0, 0, 10),
                 Children = { title, countBadge }
             };
             DockPanel.SetDock(titleRow, Dock.Top);
@@ -472,16 +473,16 @@ namespace Lorsania.Client.Views {
             Localize(finishText, TextBlock.TextProperty, "Main_Finish", provider);
 
             var finishButton = new Button {
-                Background = new ImmutableSolidColorBrush(4286520605),
+                Background = new ImmutableSolidColorBrush(0xFF7F1D1D),
                 Foreground = WhiteBrush,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 HorizontalContentAlignment = HorizontalAlignment.Center,
-                Padding = new Thickness(0D, 10D, 0D, 10D),
-                CornerRadius = new CornerRadius(6D),
-                Margin = new Thickness(0D, 12D, 0D, 0D),
+                Padding = new Thickness(0, 10, 0, 10),
+                CornerRadius = new CornerRadius(6),
+                Margin = new Thickness(0, 12, 0, 0),
                 Content = new StackPanel {
                     Orientation = Orientation.Horizontal,
-                    Spacing = 10D,
+                    Spacing = 10,
                     HorizontalAlignment = HorizontalAlignment.Center,
                     Children = { stopIcon, finishText }
                 }
@@ -493,7 +494,7 @@ namespace Lorsania.Client.Views {
                 FontSize = 12,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,
-                Margin = new Thickness(0D, 40D, 0D, 0D)
+                Margin = new Thickness(0, 40, 0, 0)
             };
             DockPanel.SetDock(emptyText, Dock.Top);
             Localize(emptyText, TextBlock.TextProperty, "Main_NoArtifacts", provider);
@@ -518,57 +519,57 @@ namespace Lorsania.Client.Views {
 
         private static IDataTemplate CaseTemplate() {
             return new FuncDataTemplate<CaseSummary>((_, _) => {
-                var caseId = new Run {
+                var caseName = new Run {
                     FontFamily = MonoFont,
                     FontWeight = FontWeight.SemiBold,
                     FontSize = 12,
-                    Foreground = new ImmutableSolidColorBrush(4279062182)
+                    Foreground = new ImmutableSolidColorBrush(0xFF0D4EA6)
                 };
-                caseId.Bind(Run.TextProperty, new Binding("Name"));
+                caseName.Bind(Run.TextProperty, new Binding("Name"));
 
                 var separator = new Run {
                     Text = " - ",
-                    Foreground = new ImmutableSolidColorBrush(4286413722),
+                    Foreground = new ImmutableSolidColorBrush(0xFF7D7B9A),
                     FontSize = 12
                 };
 
                 var description = new Run {
-                    Foreground = new ImmutableSolidColorBrush(4286413722),
+                    Foreground = new ImmutableSolidColorBrush(0xFF7D7B9A),
                     FontSize = 12
                 };
                 description.Bind(Run.TextProperty, new Binding("Description"));
 
                 return new TextBlock {
-                    Inlines = new InlineCollection { caseId, separator, description }
+                    Inlines = new InlineCollection { caseName, separator, description }
                 };
             });
         }
 
         private static IDataTemplate ArtifactTemplate(IServiceProvider provider) {
             return new FuncDataTemplate<ArtifactEntry>((_, _) => {
-                var category = new TextBlock { FontSize = 12, FontWeight = FontWeight.SemiBold };
-                category.Bind(TextBlock.TextProperty, new Binding("FileName"));
-                BindResource(category, TextBlock.ForegroundProperty, "DarkBlue");
+                var fileName = new TextBlock { FontSize = 12, FontWeight = FontWeight.SemiBold };
+                fileName.Bind(TextBlock.TextProperty, new Binding("FileName"));
+                BindResource(fileName, TextBlock.ForegroundProperty, "DarkBlue");
 
-                var kind = new TextBlock {
-                    Foreground = new ImmutableSolidColorBrush(4280555112),
+                var uploadStatus = new TextBlock {
+                    Foreground = new ImmutableSolidColorBrush(0xFF241668),
                     FontSize = 12
                 };
-                kind.Bind(TextBlock.TextProperty, new Binding("UploadStatus"));
+                uploadStatus.Bind(TextBlock.TextProperty, new Binding("UploadStatus"));
 
-                var description = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11 };
-                description.Bind(TextBlock.TextProperty, new Binding("Hash"));
-                BindResource(description, TextBlock.ForegroundProperty, "TextSecondary");
+                var hash = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11 };
+                hash.Bind(TextBlock.TextProperty, new Binding("Hash"));
+                BindResource(hash, TextBlock.ForegroundProperty, "TextSecondary");
 
                 var details = new StackPanel {
-                    Spacing = 4D,
+                    Spacing = 4,
                     Children = {
                         new StackPanel {
                             Orientation = Orientation.Horizontal,
-                            Spacing = 6D,
-                            Children = { category, kind }
+                            Spacing = 6,
+                            Children = { fileName, uploadStatus }
                         },
-                        description
+                        hash
                     }
                 };
 
@@ -581,8 +582,8 @@ namespace Lorsania.Client.Views {
                 BindResource(offlineText, TextBlock.ForegroundProperty, "InfoBadgeText");
 
                 var offlineBadge = new Border {
-                    CornerRadius = new CornerRadius(4D),
-                    Padding = new Thickness(6D, 3D, 6D, 3D),
+                    CornerRadius = new CornerRadius(4),
+                    Padding = new Thickness(6, 3, 6, 3),
                     Child = offlineText
                 };
                 BindResource(offlineBadge, Border.BackgroundProperty, "InfoBadgeBg");
@@ -600,11 +601,11 @@ namespace Lorsania.Client.Views {
                 BindResource(recordingText, TextBlock.ForegroundProperty, "RecordText");
 
                 var recordingBadge = new Border {
-                    CornerRadius = new CornerRadius(4D),
-                    Padding = new Thickness(6D, 3D, 6D, 3D),
+                    CornerRadius = new CornerRadius(4),
+                    Padding = new Thickness(6, 3, 6, 3),
                     Child = new StackPanel {
                         Orientation = Orientation.Horizontal,
-                        Spacing = 4D,
+                        Spacing = 4,
                         Children = { recordingDot, recordingText }
                     }
                 };
@@ -614,16 +615,16 @@ namespace Lorsania.Client.Views {
                 var badges = new StackPanel {
                     HorizontalAlignment = HorizontalAlignment.Right,
                     VerticalAlignment = VerticalAlignment.Center,
-                    Spacing = 6D,
+                    Spacing = 6,
                     Children = { offlineBadge, recordingBadge }
                 };
                 Grid.SetColumn(badges, 2);
 
                 var card = new Border {
-                    CornerRadius = new CornerRadius(8D),
-                    BorderThickness = new Thickness(1D),
-                    Padding = new Thickness(8D, 7D, 8D, 7D),
-                    Margin = new Thickness(0D, 0D, 0D, 8D),
+                    CornerRadius = new CornerRadius(8),
+                    BorderThickness = new Thickness(1),
+                    Padding = new Thickness(8, 7, 8, 7),
+                    Margin = new Thickness(0, 0, 0, 8),
                     Child = new Grid {
                         ColumnDefinitions = new ColumnDefinitions("*,8,Auto"),
                         Children = { details, badges }
@@ -650,9 +651,9 @@ namespace Lorsania.Client.Views {
             var button = new Button {
                 Background = TransparentBrush,
                 FontSize = 11,
-                Padding = new Thickness(0D),
+                Padding = new Thickness(0),
                 HorizontalAlignment = HorizontalAlignment.Right,
-                BorderThickness = new Thickness(0D),
+                BorderThickness = new Thickness(0),
                 Cursor = new Cursor(StandardCursorType.Hand)
             };
             BindResource(button, TemplatedControl.ForegroundProperty, foregroundKey);
@@ -661,9 +662,9 @@ namespace Lorsania.Client.Views {
 
         private static Border Card() {
             var card = new Border {
-                CornerRadius = new CornerRadius(8D),
-                BorderThickness = new Thickness(1D),
-                Padding = new Thickness(16D, 12D, 16D, 12D)
+                CornerRadius = new CornerRadius(8),
+                BorderThickness = new Thickness(1),
+                Padding = new Thickness(16, 12, 16, 12)
             };
             BindResource(card, Border.BackgroundProperty, "CardBg");
             BindResource(card, Border.BorderBrushProperty, "BorderBrushSoft");

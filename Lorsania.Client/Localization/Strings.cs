@@ -64,7 +64,7 @@ internal static class Strings
         ["Main_Sha256"] = "SHA-256:",
         ["Main_Rfc3161"] = "RFC 3161:",
 
-        // ---- Barra de estado (mensajes emitidos por MainViewModel) -------------
+        // ---- Barra de estado (mensajes emitidos por MainWindowViewModel) -------
         ["St_Idle"] = "Selecciona o crea un caso para comenzar la extracción de evidencias.",
         ["St_OfflineCases"] = "Sin conexión: mostrando la última lista de casos conocida (puede estar desactualizada).",
         ["St_OfflineNoCases"] = "Sin conexión y todavía no hay ningún caso guardado localmente.",
@@ -89,7 +89,7 @@ internal static class Strings
         ["Art_Error"] = "⚠ Error: {0}",
         ["St_ArtifactError"] = "Error procesando {0}: {1}",
 
-        // ---- Motor de grabación de pantalla (ScreenRecorder) -------------------
+        // ---- Motor de grabación de pantalla (ScreenRecorderService) ------------
         ["Rec_StartFailed"] = "No se pudo iniciar la grabación de pantalla (código {0}).",
         ["Rec_Died"] = "La grabación de pantalla se detuvo inesperadamente.",
         ["Rec_PipeWireMissing"] = "No se encontró la biblioteca PipeWire (libpipewire-0.3.so.0) en este equipo, necesaria para grabar la pantalla en Wayland. Puedes grabar desde una sesión de Xorg si está disponible.",
@@ -127,13 +127,13 @@ internal static class Strings
         ["Sync_Artifact"] = "Sincronizando artefacto {0}: {1}...",
         ["Sync_Closing"] = "Cerrando sesión...",
 
-        // ---- ScreenRecorder ----------------------------------------------------
+        // ---- ScreenRecorderService ---------------------------------------------
         ["Rec_FfmpegMissing"] = "Binario FFmpeg no encontrado en '{0}'. Coloca el binario correspondiente a tu SO en la carpeta /bin del pendrive.",
 
-        // ---- ApiClient ---------------------------------------------------------
+        // ---- ApiService --------------------------------------------------------
         ["Api_InvalidCreateCase"] = "Respuesta de API inválida al crear el caso.",
 
-        // ---- ExtractionReport: informe imprimible del evaluador ----------------
+        // ---- PrintableReportService: informe imprimible del evaluador ----------
         ["Rep_Lang"] = "es",
         ["Rep_Title"] = "Informe de extracción — Lorsania",
         ["Rep_Heading"] = "Informe de extracción — {0}",
@@ -283,7 +283,7 @@ internal static class Strings
 
         ["Api_InvalidCreateCase"] = "Invalid API response when creating the case.",
 
-        // ExtractionReport — the printable evidence report for the examiner
+        // PrintableReportService — the printable evidence report for the examiner
         ["Rep_Lang"] = "en",
         ["Rep_Title"] = "Extraction report — Lorsania",
         ["Rep_Heading"] = "Extraction report — {0}",

@@ -24,5 +24,5 @@ internal static class ErrorText {
     /// <summary>Shortens only the string arguments of a message-format pair,
     /// leaving typed placeholder arguments (ints, file counts, ...) intact.</summary>
     public static object[] ShortArgs(object[] args) =>
-        args.Select(a => a is string s ? (object)Short(s) : a).ToArray();
+        args.Select(a => a is string s ? Short(s) : a).ToArray();
 }

@@ -13,12 +13,12 @@ public record SyncResult(bool Success, string? Error);
 /// </summary>
 public class OfflineSyncService
 {
-    private ApiService api;
+    private readonly ApiService _api;
     private readonly PendingSyncIndexStore _index;
 
     public OfflineSyncService(ApiService api)
     {
-        this.api = api;
+        _api = api;
         _index = new PendingSyncIndexStore();
     }
 
@@ -38,14 +38,14 @@ public class OfflineSyncService
             onProgress?.Invoke(Loc.T("Sync_Case", manifest.Case.Name));
             // The offline GUIDs and creation times are sent as they are, so the server records
             // keep the ids used while offline; a retry sends the same case and session again.
-            await api.CreateCaseAsync(
+            await _api.CreateCaseAsync(
                 manifest.Case.Name,
                 manifest.Case.Description,
                 manifest.Case.Id,
                 manifest.Case.CreatedUtc);
 
             onProgress?.Invoke(Loc.T("Sync_Session"));
-            await api.CreateSessionAsync(
+            await _api.CreateSessionAsync(
                 manifest.Session.Id,
                 manifest.Session.CaseId,
                 manifest.Session.ExaminerName,
@@ -66,7 +66,7 @@ public class OfflineSyncService
                     artifact.TsaUrl,
                     Convert.FromBase64String(artifact.RawTokenBase64));
 
-                await api.UploadArtifactAsync(
+                await _api.UploadArtifactAsync(
                     manifest.Session.Id,
                     artifact.Id,
                     artifact.Index,
@@ -87,7 +87,7 @@ public class OfflineSyncService
 
             onProgress?.Invoke(Loc.T("Sync_Closing"));
             // Reached only after every artifact was uploaded or already marked synced.
-            await api.CloseSessionAsync(manifest.Session.Id);
+            await _api.CloseSessionAsync(manifest.Session.Id);
 
             // Only remove the pending-index entry once the server has actually closed the
             // session, so a failed close is retried on the next sync pass.

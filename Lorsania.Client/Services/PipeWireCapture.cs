@@ -503,18 +503,18 @@ internal sealed partial class PipeWireCapture : IDisposable
         // framerate: rango de fracciones, por defecto 30/1, mínimo 0/1, máximo 1000/1
         PropChoice(w, 0x20004, 1, 8, 11, new uint[] { 30, 1, 0, 1, 1000, 1 });
 
-        var b = ms.ToArray();
+        var properties = ms.ToArray();
 
         // Objeto POD: tamaño total = cuerpo (8) + propiedades; tipo Object (15), objeto Format, id EnumFormat (3).
         var framed = new MemoryStream();
         var fw = new BinaryWriter(framed);
         // The size counts the 8-byte object body (type and id) plus the properties, but not this
         // 8-byte header.
-        fw.Write((uint)(8 + b.Length));
+        fw.Write((uint)(8 + properties.Length));
         fw.Write(15u);
         fw.Write(0x40003u);
         fw.Write(3u);
-        fw.Write(b);
+        fw.Write(properties);
 
         return framed.ToArray();
     }

@@ -149,7 +149,7 @@ public class ScreenRecorderService
                 // The Data flag tells callers this failure was already passed to ErrorReporter, so
                 // they can avoid reporting it twice.
                 throw new InvalidOperationException(Loc.T("Rec_StartFailed", code))
-                    { Data = { ["lorsania.reported"] = true } };
+                    { Data = { [ErrorReporter.AlreadyReportedKey] = true } };
             }
         }
         _starting = false;

@@ -20,9 +20,8 @@ public static class SourceFileMetadataReader
             if (!info.Exists) return null;
             // The three timestamps are captured together so the copy can be given the source's
             // values.
-            var created = info.CreationTimeUtc;
             return new SourceFileMetadata(
-                created,
+                info.CreationTimeUtc,
                 info.LastWriteTimeUtc, info.LastAccessTimeUtc, info.FullName);
         }
         catch { return null; }   // metadata capture is best-effort; the copy still proceeds

@@ -170,11 +170,9 @@ public class WaylandScreenCastPortal
             });
 
         ThrowIfNotSuccess(responseCode, "Start");
-        var streams = results["streams"];
         // streams is an array of (node id, properties); only the first stream's node id is used,
         // and an empty array throws here.
-        streams = streams.GetArray<VariantValue>()[0].GetItem(0);
-        return streams.GetUInt32();
+        return results["streams"].GetArray<VariantValue>()[0].GetItem(0).GetUInt32();
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public partial class LanguageSwitcherViewModel : ObservableObject
     private LanguageSwitcherViewModel()
     {
         // Relabel whenever the language changes, wherever it was chosen.
-        Localization.Loc.Instance.LanguageChanged += () =>
+        Loc.Instance.LanguageChanged += () =>
         {
             // Every label is raised, not just Code, because the checkmark moves and the Auto label
             // text itself is translated.

@@ -39,7 +39,7 @@ public partial class LoginViewModel : ObservableObject
 
     /// <summary>“Sign up” opens a contact form; which one depends on the interface language.</summary>
     private static string RequestAccessUrl =>
-        Localization.Loc.Instance.Language == "es"
+        Loc.Instance.Language == "es"
             ? "https://lorsania.example/es/contacto/"
             : "https://lorsania.example/en/contact/";
 

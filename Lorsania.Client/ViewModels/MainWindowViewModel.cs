@@ -17,7 +17,7 @@ namespace Lorsania.Client.ViewModels;
 
 public partial class MainWindowViewModel : ObservableObject
 {
-	public event System.Action? LoggedOut;
+	public event Action? LoggedOut;
 
 	[RelayCommand]
 	private void Logout()
@@ -127,7 +127,7 @@ public partial class MainWindowViewModel : ObservableObject
 	private Task<RecorderToolInfo>? _recorderInfoTask;
 	private string? _statusKey = "St_Idle";
 	private object[] _statusArgs = Array.Empty<object>();
-	private readonly System.Action _onLanguageChanged;
+	private readonly Action _onLanguageChanged;
 
 	public MainWindowViewModel(LoginResponse session)
 	{

@@ -34,7 +34,7 @@ public record ClientErrorReport
     /// </summary>
     public string? Severity { get; init; }
 
-    // What the client was doing when it failed, e.g. "claude.sendAsync".
+    // What the client was doing when it failed, e.g. "add-artifact".
     public string? Operation { get; init; }
 
     // Optional verbose detail.
